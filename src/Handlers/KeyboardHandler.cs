@@ -1,0 +1,65 @@
+using CefSharp;
+using System.Windows.Forms;
+
+namespace SelraRen.Handlers
+{
+    internal class KeyboardHandler : IKeyboardHandler
+    {
+        /// <summary>
+        /// Handles only a raw key-down with Control as the sole modifier, so Control+Shift or
+        /// Control+Alt chords pass through to the page untouched.
+        /// </summary>
+        private static bool Handle(IBrowser browser, KeyType type, int windowsKeyCode, CefEventFlags modifiers)
+        {
+            if (type != KeyType.RawKeyDown || modifiers != CefEventFlags.ControlDown) return false;
+
+            switch ((Keys)windowsKeyCode)
+            {
+                case Keys.Add:
+                case Keys.Subtract:
+                case Keys.Oemplus:
+                case Keys.OemMinus:
+                    // The zoom level is read synchronously by blocking on the task, so the step is
+                    // applied to the value current at the moment of the key press.
+                    var obj = browser.GetZoomLevelAsync();
+                    obj.Wait();
+                    var i = obj.Result;
+                    var num = 0d;
+                    switch ((Keys)windowsKeyCode)
+                    {
+                        case Keys.Add:
+                        case Keys.Oemplus:
+                            num = 1;
+                            break;
+                        default:
+                            num = -1;
+                            break;
+                    }
+
+                    // One key press moves the level by one whole step, where 0 is 100% zoom, not
+                    // by a percentage.
+                    var newZoomLevel = i + num;
+                    browser.SetZoomLevel(newZoomLevel);
+                    break;
+            }
+
+            // Returns true for every Control key-down, zoom key or not, so all Control shortcuts
+            // are consumed before the page sees them.
+            return true;
+        }
+
+        public bool OnKeyEvent(IWebBrowser chromiumWebBrowser, IBrowser browser, KeyType type, int windowsKeyCode,
+            int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey)
+        {
+            return false;
+        }
+
+        public bool OnPreKeyEvent(IWebBrowser chromiumWebBrowser, IBrowser browser, KeyType type, int windowsKeyCode,
+            int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey, ref bool isKeyboardShortcut)
+        {
+            // Handling happens in the pre-key stage so the zoom change takes effect before the
+            // page can act on the key.
+            return Handle(browser, type, windowsKeyCode, modifiers);
+        }
+    }
+}
