@@ -59,7 +59,7 @@ namespace SelraRen.BaseImplementations
             Name = "chromiumWebBrowser";
             TabIndex = 0;
             KeyboardHandler = new KeyboardHandler();
-            RequestHandler = new CustomRequestHandler();
+            RequestHandler = new BrowserForm.CustomRequestHandler();
             FrameLoadEnd += ChromiumBrowserBase_FrameLoadEnd;
 
             // Without a refresh interval no timer is created and the page is never reloaded by

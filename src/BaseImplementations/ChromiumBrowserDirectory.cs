@@ -95,7 +95,7 @@ namespace SelraRen.BaseImplementations
             Name = "chromiumWebBrowser";
             TabIndex = 0;
             KeyboardHandler = new KeyboardHandler();
-            RequestHandler = new CustomRequestHandler();
+            RequestHandler = new BrowserForm.CustomRequestHandler();
             FrameLoadEnd += ChromiumBrowserBase_FrameLoadEnd;
             LoadError += ChromiumBrowserBase_LoadError;
 

@@ -53,7 +53,7 @@ namespace SelraRen.BaseImplementations
             TabIndex = 0;
 
             KeyboardHandler = new KeyboardHandler();
-            RequestHandler = new CustomRequestHandler();
+            RequestHandler = new BrowserForm.CustomRequestHandler();
             FrameLoadEnd += ChromiumBrowserBase_FrameLoadEnd;
             LoadError += ChromiumBrowserBase_LoadError;
 
