@@ -138,8 +138,8 @@ namespace SelraRen
                     }
 
                     // All() is true when the list holds no directory browsers, but the flag is
-                    // only set while building a directory browser. "FolderEnded" is written once,
-                    // after every folder browser reports IsFinalized.
+                    // only set while building a directory browser and cleared with each new grid.
+                    // "FolderEnded" is written once, after every folder browser reports IsFinalized.
                     if (_needToCloseHotFolders &&
                         _browsersList.OfType<ChromiumBrowserDirectory>().All(c => c.IsFinalized))
                     {
@@ -337,8 +337,8 @@ namespace SelraRen
                 if (horizontalBorderSize < 1)
                     horizontalBorderSize = 1;
 
-                if (horizontalBorderSize < 1)
-                    horizontalBorderSize = 1;
+                if (verticalBorderSize < 1)
+                    verticalBorderSize = 1;
 
                 size = new Size(size.Width - horizontalBorderSize, size.Height - verticalBorderSize);
             }
@@ -472,6 +472,7 @@ namespace SelraRen
             // nothing queued is ever disposed.
             _browsersNeedToLoadCount = playlist.Links.Count;
             _browsersLoadedCount = 0;
+            _needToCloseHotFolders = false;
 
             _browsersListToDispose = _browsersList;
             _browsersList = new List<ChromiumWebBrowser>();

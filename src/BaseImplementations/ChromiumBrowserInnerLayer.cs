@@ -25,6 +25,7 @@ namespace SelraRen.BaseImplementations
         private readonly bool _isContentStretched = true;
 
         private int _zoomLevel = 100;
+        private Timer _monitoringTimer;
         private Timer _refreshTimer;
         private readonly TimeSpan? _refreshInterval;
 
@@ -57,12 +58,11 @@ namespace SelraRen.BaseImplementations
             FrameLoadEnd += ChromiumBrowserBase_FrameLoadEnd;
             LoadError += ChromiumBrowserBase_LoadError;
 
-            // The slideshow timer is local and lives on only through its Tick handler, and Dispose
-            // never stops it.
-            var monitoringTimer = new Timer();
-            monitoringTimer.Tick += InnerItemsTimer_Tick;
-            monitoringTimer.Interval = (int)_duration.TotalMilliseconds;
-            monitoringTimer.Start();
+            // Both timers are stopped and disposed with the pane.
+            _monitoringTimer = new Timer();
+            _monitoringTimer.Tick += InnerItemsTimer_Tick;
+            _monitoringTimer.Interval = (int)_duration.TotalMilliseconds;
+            _monitoringTimer.Start();
 
             if (_refreshInterval.HasValue)
             {
@@ -194,6 +194,13 @@ namespace SelraRen.BaseImplementations
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                _monitoringTimer?.Dispose();
+                _monitoringTimer = null;
+                _refreshTimer?.Dispose();
+                _refreshTimer = null;
             }
             base.Dispose(disposing);
         }
