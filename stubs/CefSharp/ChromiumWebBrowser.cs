@@ -52,7 +52,7 @@ namespace CefSharp.WinForms
         public void Load(string url)
         {
             Address = url;
-            if (IsHandleCreated) Navigate();
+            Navigate();
         }
 
         public void SetZoomLevel(double zoomLevel)
@@ -70,7 +70,7 @@ namespace CefSharp.WinForms
 
         private void Navigate()
         {
-            if (_host.IsClosed) return;
+            if (!IsHandleCreated || _host.IsClosed) return;
             var navigation = ++_navigation;
             Invalidate();
             BeginInvoke(new Action(() =>
