@@ -77,7 +77,7 @@ namespace CefSharp.WinForms
             {
                 if (navigation != _navigation || IsDisposed) return;
                 var frame = new Frame(Address);
-                var request = new Request(Address);
+                var request = new Request();
                 var disableDefaultHandling = false;
                 RequestHandler?.GetResourceRequestHandler(this, _browser, frame, request, true, false, null,
                     ref disableDefaultHandling)?.OnBeforeResourceLoad(this, _browser, frame, request, null);
@@ -179,17 +179,12 @@ namespace CefSharp.WinForms
             public Task<object> EvaluateScriptAsync(string script) => Task.FromResult<object>(null);
         }
 
+        /// <summary>No request is sent, so the referrer set on it goes nowhere.</summary>
         private class Request : IRequest
         {
-            public Request(string url)
+            public void SetReferrer(string referrerUrl, ReferrerPolicy policy)
             {
-                Url = url;
             }
-
-            public string Url { get; }
-            public string ReferrerUrl { get; private set; }
-
-            public void SetReferrer(string referrerUrl, ReferrerPolicy policy) => ReferrerUrl = referrerUrl;
         }
     }
 }
