@@ -80,7 +80,8 @@ namespace SelraRen
                     Constants.ChromeLauncherFilesFolderName,
                     playlist.File);
                 // The timer fires immediately and then every 800 ms on a thread-pool thread.
-                // Timer_Tick marshals itself onto the UI thread before it touches any control.
+                // Timer_Tick skips ticks while the window has no handle, and otherwise marshals
+                // itself onto the UI thread before it touches any control.
                 _monitoringTimer = new System.Threading.Timer(Timer_Tick, null, 0, 800);
             }
             catch (Exception ex)
@@ -116,6 +117,10 @@ namespace SelraRen
         {
             try
             {
+                // Without a handle InvokeRequired is false, so a tick before the window exists
+                // would run here on the timer thread.
+                if (!IsHandleCreated)
+                    return;
                 // Invoke blocks this timer thread until the UI thread has run the tick, so file
                 // reads and control changes always happen on the UI thread.
                 if (InvokeRequired)
@@ -189,8 +194,8 @@ namespace SelraRen
 
         /// <summary>
         /// The flag is set before the hosts close so the base form can tell this shutdown apart
-        /// from a user closing the window. Errors from hosts that are not yet created are swallowed
-        /// so the ticker is still disposed.
+        /// from a user closing the window. A browser whose host is not yet created is skipped, and
+        /// errors are swallowed so the ticker is still disposed.
         /// </summary>
         private void CloseBrowser()
         {
@@ -201,7 +206,7 @@ namespace SelraRen
                 {
                     foreach (var browser in _browsersList)
                     {
-                        browser.GetBrowserHost().CloseBrowser(true);
+                        browser.GetBrowserHost()?.CloseBrowser(true);
                     }
                 }
             }
@@ -543,7 +548,7 @@ namespace SelraRen
 
                 // YouTube links get a request handler that sets a fixed referrer on every resource
                 // request.
-                if (link.Link.Contains("youtube.com") || link.Link.Contains("youtu.be"))
+                if (link.Link != null && (link.Link.Contains("youtube.com") || link.Link.Contains("youtu.be")))
                     webBrowser.RequestHandler = new CustomRequestHandler();
 
                 SetWebSiteOnLayout(playlist.Links.Count, webBrowser);
@@ -741,8 +746,8 @@ namespace SelraRen
         }
 
         /// <summary>
-        /// Only panels are removed from Controls. Old browsers are disposed after their panel is
-        /// detached.
+        /// Old panels are removed from Controls and disposed with the browsers they hold, which
+        /// covers a grid replaced before it loaded. The queued browsers are then disposed too.
         /// </summary>
         private void DisposeOldPages()
         {
@@ -750,6 +755,7 @@ namespace SelraRen
             foreach (var tablePanel in _panelsToDispose)
             {
                 this.Controls.Remove(tablePanel);
+                tablePanel?.Dispose();
             }
 
             _panelsToDispose.Clear();
@@ -772,6 +778,8 @@ namespace SelraRen
             {
                 components.Dispose();
             }
+            if (disposing)
+                _monitoringTimer?.Dispose();
             base.Dispose(disposing);
             // Runs on every Dispose, including the finalizer path. It exits the application when
             // any process with the configured name has no main window.

@@ -64,10 +64,11 @@ namespace SelraRen.BaseImplementations
             try
             {
                 // The first load completion starts the slideshow, and its interval is set later by
-                // each tick.
+                // each tick. The event comes on a browser thread, so the timer is started on the UI
+                // thread, whose message loop runs it.
                 if(!_monitoringTimer.Enabled)
                 {
-                    _monitoringTimer.Start();
+                    BeginInvoke(new Action(_monitoringTimer.Start));
                 }
                 if(_isContentStretched)
                 {
@@ -121,8 +122,8 @@ namespace SelraRen.BaseImplementations
                 {
                     if (_useExactFolderDuration)
                     {
-                        // Marks the pane as done for its owner. The finally block still restarts
-                        // the timer.
+                        // Marks the pane as done for its owner, and the finally block leaves the
+                        // timer stopped.
                         IsFinalized = true;
                         _monitoringTimer.Stop();
                         return;
@@ -133,9 +134,12 @@ namespace SelraRen.BaseImplementations
                     }                    
                 }
 
+                // An empty folder is listed again after the link's duration, or 10 s.
                 if (paths == null || paths.Count == 0)
                 {
                     _log.Info("Data count is null");
+                    _monitoringTimer.Interval = GetDuration(null);
+                    return;
                 }
 
                 var file = paths[_currentIndex];
@@ -161,7 +165,8 @@ namespace SelraRen.BaseImplementations
             }
             finally
             {
-                _monitoringTimer.Start();
+                if (!IsFinalized)
+                    _monitoringTimer.Start();
             }
         }
 

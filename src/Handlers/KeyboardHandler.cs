@@ -6,12 +6,13 @@ namespace SelraRen.Handlers
     internal class KeyboardHandler : IKeyboardHandler
     {
         /// <summary>
-        /// Handles only a raw key-down with Control as the sole modifier, so Control+Shift or
-        /// Control+Alt chords pass through to the page untouched.
+        /// Handles only a raw key-down with Control as the sole modifier key, so Control+Shift or
+        /// Control+Alt chords pass through to the page untouched. Lock and keypad flags are ignored.
         /// </summary>
         private static bool Handle(IBrowser browser, KeyType type, int windowsKeyCode, CefEventFlags modifiers)
         {
-            if (type != KeyType.RawKeyDown || modifiers != CefEventFlags.ControlDown) return false;
+            const CefEventFlags modifierKeys = CefEventFlags.ShiftDown | CefEventFlags.ControlDown | CefEventFlags.AltDown;
+            if (type != KeyType.RawKeyDown || (modifiers & modifierKeys) != CefEventFlags.ControlDown) return false;
 
             switch ((Keys)windowsKeyCode)
             {

@@ -11,7 +11,10 @@ namespace CefSharp
     public enum KeyType { RawKeyDown, KeyDown, KeyUp, Char }
 
     [Flags]
-    public enum CefEventFlags { None = 0, ShiftDown = 1 << 1, ControlDown = 1 << 2, AltDown = 1 << 3 }
+    public enum CefEventFlags
+    {
+        None = 0, ShiftDown = 1 << 1, ControlDown = 1 << 2, AltDown = 1 << 3, NumLockOn = 1 << 8, IsKeyPad = 1 << 9
+    }
 
     public enum CefReturnValue { Cancel, Continue, ContinueAsync }
 

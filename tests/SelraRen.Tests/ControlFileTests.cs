@@ -64,6 +64,19 @@ namespace SelraRen.Tests
         }
 
         [Fact]
+        public void DisposedFormNoLongerActsOnItsControlFile()
+        {
+            var form = Ui.ShowWatching(Playlist("https://example.org/a"), out var path);
+            form.Dispose();
+            Ui.Log.Clear();
+            Ui.Write(path, Playlist("https://example.org/b"));
+            Ui.Wait(2000);
+
+            Assert.Empty(form.Controls);
+            Assert.DoesNotContain(Ui.Log.GetEvents(), e => e.LoggerName == typeof(FormBase).FullName);
+        }
+
+        [Fact]
         public void UserCloseIsLoggedAsSuchAndDisposingEndsTheProgram()
         {
             var other = new Form();

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using log4net.Core;
 using SelraRen.BaseImplementations;
 using SelraRen.DTOs;
 using SelraRen.Enums;
@@ -45,6 +46,27 @@ namespace SelraRen.Tests
                 Assert.Equal(useExactFolderDuration, ended && File.ReadAllText(path) == "FolderEnded");
                 var order = new[] { "a.jpg", "b.png", "a.jpg", "b.png" }.Select(file => Path.Combine(folder, file));
                 Assert.Equal(order.Take(useExactFolderDuration ? 2 : 4), shown);
+            }
+        }
+
+        [Fact]
+        public void EmptyFolderIsListedAgainAfterTheDurationUntilAFileArrives()
+        {
+            var folder = Folder();
+            var playlist = new MclPlaylistDTO
+            {
+                Links = new List<ItemLink> { new ItemLink { Link = folder, Duration = TimeSpan.FromMilliseconds(500) } }
+            };
+            Ui.Log.Clear();
+            using (var form = Ui.ShowWatching(playlist, out _))
+            {
+                Ui.Wait(1500);
+                var events = Ui.Log.GetEvents().Where(e => e.LoggerName == typeof(ChromiumBrowserDirectory).FullName).ToList();
+                Assert.DoesNotContain(events, e => e.Level >= Level.Error);
+                Assert.InRange(events.Count, 1, 4);
+
+                File.WriteAllText(Path.Combine(folder, "a.png"), "");
+                Assert.True(Ui.Pump(() => Ui.Panes(form).Single().Address == Path.Combine(folder, "a.png")));
             }
         }
 

@@ -50,6 +50,18 @@ namespace SelraRen.Tests
         }
 
         [Fact]
+        public void InnerLinksWithoutOwnLinkStillGetAPane()
+        {
+            var playlist = Playlist();
+            playlist.Links[0].Link = null;
+            using (var form = Ui.Show(playlist))
+            {
+                var pane = Ui.Panes(form).Single();
+                Assert.True(Ui.Pump(() => pane.Address == "https://example.org/0"));
+            }
+        }
+
+        [Fact]
         public void ReplacedPaneStopsItsTimers()
         {
             using (var form = Ui.ShowWatching(Playlist(), out var path))

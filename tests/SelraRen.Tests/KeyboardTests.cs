@@ -33,6 +33,8 @@ namespace SelraRen.Tests
                 Assert.Equal(-1, Zoom(), 6);
                 Assert.False(Press(Keys.Add, CefEventFlags.ControlDown | CefEventFlags.ShiftDown));
                 Assert.Equal(-1, Zoom(), 6);
+                Assert.True(Press(Keys.Add, CefEventFlags.ControlDown | CefEventFlags.NumLockOn | CefEventFlags.IsKeyPad));
+                Assert.Equal(0, Zoom(), 6);
                 Assert.True(Press(Keys.P, CefEventFlags.ControlDown));
                 Assert.False(Press(Keys.Add, CefEventFlags.None));
             }
