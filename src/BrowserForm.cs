@@ -94,10 +94,10 @@ namespace SelraRen
         {
             _currentScreen = Screen.FromControl(this);
             var browserSize = GetBrowserSize(_currentScreen.Bounds.Size);
-            for (var indI = 0; indI < _browsersList.Count; indI++)
+            for (var index = 0; index < _browsersList.Count; index++)
             {
-                _browsersList[indI].Size = browserSize;
-                ResizeBrowserSite(_browsersList.Count, indI, _browsersList[indI], browserSize);
+                _browsersList[index].Size = browserSize;
+                ResizeBrowserSite(_browsersList.Count, index, _browsersList[index], browserSize);
             }
 
             _panel.Bounds = _currentScreen.Bounds;
@@ -633,8 +633,8 @@ namespace SelraRen
                    || (index == 1 && _layoutSplitViewType == LayoutSplitViewType.ThreeXTwo1_2L2_3_4_5)
                    || index == 2 && _layoutSplitViewType == LayoutSplitViewType.ThreeXTwo1_2_3L2_4_5))
                 {
-                    var expectesSize = GetBrowserSize(_currentScreen.Bounds.Size, false);
-                    webBrowser.Size = new System.Drawing.Size(size.Width, expectesSize.Height * 2);
+                    var expectedSize = GetBrowserSize(_currentScreen.Bounds.Size, false);
+                    webBrowser.Size = new System.Drawing.Size(size.Width, expectedSize.Height * 2);
                 }
             }
             catch (Exception ex)
@@ -662,9 +662,9 @@ namespace SelraRen
         {
             try
             {
-                foreach (var broeser in _browsersList)
+                foreach (var browser in _browsersList)
                 {
-                    var host = broeser.GetBrowserHost();
+                    var host = browser.GetBrowserHost();
                     if (host != null)
                     {
                         host.SetAudioMuted(_isMuted);

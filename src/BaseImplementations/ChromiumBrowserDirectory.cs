@@ -176,16 +176,16 @@ namespace SelraRen.BaseImplementations
         /// </summary>
         private int GetDuration(string file)
         {
-            var milis = 0;
+            var milliseconds = 0;
 
             if (_duration.HasValue)
             {
-                milis = (int)_duration.Value.TotalMilliseconds;
+                milliseconds = (int)_duration.Value.TotalMilliseconds;
             }
 
-            if (milis == 0)
+            if (milliseconds == 0)
             {
-                milis = 10000;
+                milliseconds = 10000;
             }
             try
             {
@@ -204,7 +204,7 @@ namespace SelraRen.BaseImplementations
                     {
                         var videoDuration = (int)mediaFile.Metadata.Duration.TotalMilliseconds;
                         if (videoDuration > 1000)
-                            milis = videoDuration;
+                            milliseconds = videoDuration;
                     }
                     
                 }
@@ -214,7 +214,7 @@ namespace SelraRen.BaseImplementations
                 _log.Error(ex);
             }
 
-            return milis;
+            return milliseconds;
         }
 
         protected override void Dispose(bool disposing)
