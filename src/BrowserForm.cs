@@ -716,7 +716,7 @@ namespace SelraRen
                 }
                 catch (Exception ex)
                 {
-                    logger.Info("Error in frameLoadEndHandler:", ex);
+                    logger.Info("Error in frameLoadStartHandler:", ex);
                 }
             };
 

@@ -59,7 +59,7 @@ namespace SelraRen.BaseImplementations
             InitBrowser();
         }
 
-        private void ChromiumBrowserBase_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
+        private void ChromiumBrowserDirectory_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
         {
             try
             {
@@ -85,7 +85,7 @@ namespace SelraRen.BaseImplementations
             }
         }
 
-        private void ChromiumBrowserBase_LoadError(object sender, LoadErrorEventArgs e)
+        private void ChromiumBrowserDirectory_LoadError(object sender, LoadErrorEventArgs e)
         {
             _log.Error($"Load error ex {e.ErrorCode}");
         }
@@ -97,8 +97,8 @@ namespace SelraRen.BaseImplementations
             TabIndex = 0;
             KeyboardHandler = new KeyboardHandler();
             RequestHandler = new BrowserForm.CustomRequestHandler();
-            FrameLoadEnd += ChromiumBrowserBase_FrameLoadEnd;
-            LoadError += ChromiumBrowserBase_LoadError;
+            FrameLoadEnd += ChromiumBrowserDirectory_FrameLoadEnd;
+            LoadError += ChromiumBrowserDirectory_LoadError;
 
             _monitoringTimer = new Timer();
             _monitoringTimer.Tick += Timer_Tick;

@@ -55,8 +55,8 @@ namespace SelraRen.BaseImplementations
 
             KeyboardHandler = new KeyboardHandler();
             RequestHandler = new BrowserForm.CustomRequestHandler();
-            FrameLoadEnd += ChromiumBrowserBase_FrameLoadEnd;
-            LoadError += ChromiumBrowserBase_LoadError;
+            FrameLoadEnd += ChromiumBrowserInnerLayer_FrameLoadEnd;
+            LoadError += ChromiumBrowserInnerLayer_LoadError;
 
             // Both timers are stopped and disposed with the pane.
             _monitoringTimer = new Timer();
@@ -74,7 +74,7 @@ namespace SelraRen.BaseImplementations
             BrowserSettings.Javascript = CefState.Enabled;
         }
 
-        private void ChromiumBrowserBase_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
+        private void ChromiumBrowserInnerLayer_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
         {
             try
             {
@@ -91,7 +91,7 @@ namespace SelraRen.BaseImplementations
             }
         }
 
-        private void ChromiumBrowserBase_LoadError(object sender, LoadErrorEventArgs e)
+        private void ChromiumBrowserInnerLayer_LoadError(object sender, LoadErrorEventArgs e)
         {
             _log.Error($"Load error ex {e.ErrorCode}");
         }
@@ -143,7 +143,7 @@ namespace SelraRen.BaseImplementations
 
         private void ReloadWithoutCache(ChromiumWebBrowser browser)
         {
-            void frameLoadEndHandler(object s, FrameLoadStartEventArgs args)
+            void frameLoadStartHandler(object s, FrameLoadStartEventArgs args)
             {
                 try
                 {
@@ -162,11 +162,11 @@ namespace SelraRen.BaseImplementations
                     _log.Info("browser reload triggered");
                     // The handler removes itself so the forced reload does not trigger a further
                     // reload.
-                    browser.FrameLoadStart -= frameLoadEndHandler;
+                    browser.FrameLoadStart -= frameLoadStartHandler;
                 }
-                catch (Exception e) { _log.Info("Error in frameLoadEndHandler:", e); }
+                catch (Exception e) { _log.Info("Error in frameLoadStartHandler:", e); }
             }
-            browser.FrameLoadStart += frameLoadEndHandler;
+            browser.FrameLoadStart += frameLoadStartHandler;
         }
 
         private void RefreshTimer_Tick(object state, EventArgs e)
