@@ -22,24 +22,24 @@ namespace SelraRen.Handlers
                 case Keys.OemMinus:
                     // The zoom level is read synchronously by blocking on the task, so the step is
                     // applied to the value current at the moment of the key press.
-                    var obj = browser.GetZoomLevelAsync();
-                    obj.Wait();
-                    var i = obj.Result;
-                    var num = 0d;
+                    var zoomLevelTask = browser.GetZoomLevelAsync();
+                    zoomLevelTask.Wait();
+                    var zoomLevel = zoomLevelTask.Result;
+                    var step = 0d;
                     switch ((Keys)windowsKeyCode)
                     {
                         case Keys.Add:
                         case Keys.Oemplus:
-                            num = 1;
+                            step = 1;
                             break;
                         default:
-                            num = -1;
+                            step = -1;
                             break;
                     }
 
                     // One key press moves the level by one whole step, where 0 is 100% zoom, not
                     // by a percentage.
-                    var newZoomLevel = i + num;
+                    var newZoomLevel = zoomLevel + step;
                     browser.SetZoomLevel(newZoomLevel);
                     break;
             }
