@@ -162,16 +162,16 @@ namespace SelraRen
                         return;
                     _prevLastFileWrite = lastFileWrite;
 
-                    string lines = File.ReadAllText(_filePath);
+                    string content = File.ReadAllText(_filePath);
 
                     // The stop key must be the whole file content, with no surrounding whitespace
                     // or newline.
-                    if (lines == Constants.MclStopPlaylistKey)
+                    if (content == Constants.MclStopPlaylistKey)
                     {
                         CloseBrowser();
                         return;
                     }
-                    var playlist = JsonConvert.DeserializeObject<MclPlaylistDTO>(lines);
+                    var playlist = JsonConvert.DeserializeObject<MclPlaylistDTO>(content);
                     _isMuted = playlist.IsMuted;
                     _layoutSplitViewType = playlist.LayoutSplitViewType;
                     _borders = playlist.Borders;
@@ -765,11 +765,11 @@ namespace SelraRen
             }
         }
 
-        private void Swap<T>(List<T> array, int index1, int index2)
+        private void Swap<T>(List<T> list, int index1, int index2)
         {
-            var temp = array[index1];
-            array[index1] = array[index2];
-            array[index2] = temp;
+            var temp = list[index1];
+            list[index1] = list[index2];
+            list[index2] = temp;
         }
 
         protected override void Dispose(bool disposing)
