@@ -231,8 +231,7 @@ namespace SelraRen
                     var rssItem = new RssItem(rssTickerSettings);
                     // A freshly created ticker is not disposed, so it falls through to LoadNewUrl
                     // with the same settings.
-                    var rssTicker = new RssTicker(rssItem, _currentScreen) { Parent = this };
-                    _rssTicker = rssTicker;
+                    _rssTicker = new RssTicker(rssItem, _currentScreen) { Parent = this };
                 }
 
                 if (_rssTicker.IsDisposed)

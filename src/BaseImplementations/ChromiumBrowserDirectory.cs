@@ -52,7 +52,7 @@ namespace SelraRen.BaseImplementations
             _duration = link.Duration;
             _order = playlist.Order;
             _useExactFolderDuration = playlist.UseExactFolderDuration;
-            _filePath = _filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Constants.PublisherName,
+            _filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Constants.PublisherName,
                Constants.ChromeLauncherFilesFolderName, playlist.File);
             _isContentStretched = playlist.IsContentStretched;
 
